@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
-using SolidWorks.Interop.swpublished;
 using System.Runtime.InteropServices;
 using System.Globalization;
 
@@ -715,7 +714,7 @@ namespace Launcher
 
             }
 
-            object obj = Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("7FF07B79-B555-4072-B882-6251ED7BF085")));
+            object obj = Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("7FF07B79-B555-4072-B882-6251ED7BF085")) ?? typeof(SldWorks));
 
             swApp = ((SolidWorks.Interop.sldworks.SldWorks)(obj));
 
