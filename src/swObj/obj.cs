@@ -107,11 +107,8 @@ namespace Launcher
 
             offset = 0;
 
-            if (material != null)
-            {
-                sb.Append("mtllib " + shortfilename + filenum + ".mtl\r\n");
-
-            }
+            // the mtllib line goes here once the bodies have shown whether there is a material
+            int mtllibpos = sb.Length;
            
 
             if (comp == null || comp.ReferencedConfiguration == null)
@@ -439,6 +436,12 @@ namespace Launcher
             
 
 
+
+            if (material != null)
+            {
+                sb.Insert(mtllibpos, "mtllib " + shortfilename + filenum + ".mtl\r\n");
+
+            }
 
             FileStream objf = new FileStream(filename + filenum + ".obj", FileMode.Create, FileAccess.Write);
 
