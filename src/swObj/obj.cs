@@ -279,12 +279,12 @@ namespace Launcher
                 tess.Tessellate();
 
 
-                System.Int64 varString = tess.GetVertexCount();
+                System.Int64 vertexcount = tess.GetVertexCount();
 
 
-                for (System.Int64 i = 0; i < varString; i++)
+                for (System.Int64 i = 0; i < vertexcount; i++)
                 {
-                    double perc = i * 1.0 / (System.Int64)(varString - 1) / 2.0;
+                    double perc = i * 1.0 / (System.Int64)(vertexcount - 1) / 2.0;
 
                     outmsg(name + " " + body.Name + ":" + perc.ToString("0.000000", CultureInfo.InvariantCulture) + ":" + ((num - 1 + perc) / totalnum).ToString("0.000000", CultureInfo.InvariantCulture));
 
