@@ -228,21 +228,21 @@ namespace Launcher
 
                     sb2.Append("newmtl mat" + material_num + "\r\n");
 
-                    double RedAmbient = material[0];
-                    double GreenAmbient = material[1];
-                    double BlueAmbient = material[2];
+                    double Red = material[0];
+                    double Green = material[1];
+                    double Blue = material[2];
 
-                    sb2.Append("Ka " + (RedAmbient * material[3]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
-                                + (GreenAmbient * material[3]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
-                                + (BlueAmbient * material[3]).ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
+                    sb2.Append("Ka " + (Red * material[3]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
+                                + (Green * material[3]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
+                                + (Blue * material[3]).ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
 
-                    sb2.Append("Kd " + (RedAmbient * material[4]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
-                                + (GreenAmbient * material[4]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
-                                + (BlueAmbient * material[4]).ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
+                    sb2.Append("Kd " + (Red * material[4]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
+                                + (Green * material[4]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
+                                + (Blue * material[4]).ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
 
-                    sb2.Append("Ks " + (RedAmbient * material[5]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
-                                + (GreenAmbient * material[5]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
-                                + (BlueAmbient * material[5]).ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
+                    sb2.Append("Ks " + (Red * material[5]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
+                                + (Green * material[5]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
+                                + (Blue * material[5]).ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
 
 
                     sb2.Append("Ns " + material[6].ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
@@ -369,21 +369,21 @@ namespace Launcher
 
                             sb2.Append("newmtl mat" + material_num + "\r\n");
 
-                            double RedAmbient = material[0];
-                            double GreenAmbient = material[1];
-                            double BlueAmbient = material[2];
+                            double Red = material[0];
+                            double Green = material[1];
+                            double Blue = material[2];
 
-                            sb2.Append("Ka " + (RedAmbient * material[3]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
-                                        + (GreenAmbient * material[3]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
-                                        + (BlueAmbient * material[3]).ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
+                            sb2.Append("Ka " + (Red * material[3]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
+                                        + (Green * material[3]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
+                                        + (Blue * material[3]).ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
 
-                            sb2.Append("Kd " + (RedAmbient * material[4]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
-                                        + (GreenAmbient * material[4]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
-                                        + (BlueAmbient * material[4]).ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
+                            sb2.Append("Kd " + (Red * material[4]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
+                                        + (Green * material[4]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
+                                        + (Blue * material[4]).ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
 
-                            sb2.Append("Ks " + (RedAmbient * material[5]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
-                                        + (GreenAmbient * material[5]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
-                                        + (BlueAmbient * material[5]).ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
+                            sb2.Append("Ks " + (Red * material[5]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
+                                        + (Green * material[5]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
+                                        + (Blue * material[5]).ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
 
 
                             sb2.Append("Ns " + material[6].ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
