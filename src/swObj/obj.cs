@@ -167,7 +167,7 @@ namespace Launcher
                 sb.Append("#Body " + name + " " + body.Name + "\r\ng\r\n");
 
 
-                bool nomaterial = false;
+                bool compmaterial = false;
 
                 Face2 face = (Face2)body.GetFirstFace();
 
@@ -208,7 +208,7 @@ namespace Launcher
 
                         if (matprop != null && matprop[0] != -1.0)
                         {
-                            nomaterial = true;
+                            compmaterial = true;
                         }
                     }
                 }
@@ -334,7 +334,7 @@ namespace Launcher
 
                     sb.Append("g " + body.Name + " " + feature.Name + " face" + realcount + "\r\n");
                             
-                    if (!nomaterial)
+                    if (!compmaterial)
                     {
                         matprop = null;
 
