@@ -88,9 +88,9 @@ namespace Launcher
         {
             StringBuilder sb = new StringBuilder();
 
-            StringBuilder sb2 = new StringBuilder();
+            StringBuilder sbmtl = new StringBuilder();
 
-            StringBuilder sbis = new StringBuilder();
+            StringBuilder sbinf = new StringBuilder();
             
             num++;
 
@@ -113,30 +113,30 @@ namespace Launcher
 
             if (comp == null || comp.ReferencedConfiguration == null)
             {
-                sbis.Append("#NAME=" + name + "\r\n");
+                sbinf.Append("#NAME=" + name + "\r\n");
             }
             else
             {
-                sbis.Append("#NAME=" + comp.ReferencedConfiguration + " " + name + "\r\n");
+                sbinf.Append("#NAME=" + comp.ReferencedConfiguration + " " + name + "\r\n");
             }
 
-            sbis.Append("#PARENT=" + parent + "\r\n");
+            sbinf.Append("#PARENT=" + parent + "\r\n");
 
             if (transform != null)
             {
 
                 double[] data = (double[])transform.ArrayData;
 
-                sbis.Append("#TRANSFORM");
+                sbinf.Append("#TRANSFORM");
 
                 for (int i = 0; i < 16; i++)
                 {
-                    sbis.Append(" " + data[i].ToString("0.000000", CultureInfo.InvariantCulture));
+                    sbinf.Append(" " + data[i].ToString("0.000000", CultureInfo.InvariantCulture));
 
                     
                 }
 
-                sbis.Append("\r\n");
+                sbinf.Append("\r\n");
 
             }
 
@@ -226,28 +226,28 @@ namespace Launcher
 
                     sb.Append(usemtl);
 
-                    sb2.Append("newmtl mat" + material_num + "\r\n");
+                    sbmtl.Append("newmtl mat" + material_num + "\r\n");
 
                     double Red = material[0];
                     double Green = material[1];
                     double Blue = material[2];
 
-                    sb2.Append("Ka " + (Red * material[3]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
+                    sbmtl.Append("Ka " + (Red * material[3]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
                                 + (Green * material[3]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
                                 + (Blue * material[3]).ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
 
-                    sb2.Append("Kd " + (Red * material[4]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
+                    sbmtl.Append("Kd " + (Red * material[4]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
                                 + (Green * material[4]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
                                 + (Blue * material[4]).ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
 
-                    sb2.Append("Ks " + (Red * material[5]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
+                    sbmtl.Append("Ks " + (Red * material[5]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
                                 + (Green * material[5]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
                                 + (Blue * material[5]).ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
 
 
-                    sb2.Append("Ns " + material[6].ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
+                    sbmtl.Append("Ns " + material[6].ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
 
-                    sb2.Append("d " + (1.0 - material[7]).ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
+                    sbmtl.Append("d " + (1.0 - material[7]).ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
 
 
 
@@ -367,28 +367,28 @@ namespace Launcher
 
                             sb.Append("usemtl mat" + material_num + "\r\n");
 
-                            sb2.Append("newmtl mat" + material_num + "\r\n");
+                            sbmtl.Append("newmtl mat" + material_num + "\r\n");
 
                             double Red = material[0];
                             double Green = material[1];
                             double Blue = material[2];
 
-                            sb2.Append("Ka " + (Red * material[3]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
+                            sbmtl.Append("Ka " + (Red * material[3]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
                                         + (Green * material[3]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
                                         + (Blue * material[3]).ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
 
-                            sb2.Append("Kd " + (Red * material[4]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
+                            sbmtl.Append("Kd " + (Red * material[4]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
                                         + (Green * material[4]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
                                         + (Blue * material[4]).ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
 
-                            sb2.Append("Ks " + (Red * material[5]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
+                            sbmtl.Append("Ks " + (Red * material[5]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
                                         + (Green * material[5]).ToString("0.000000", CultureInfo.InvariantCulture) + " "
                                         + (Blue * material[5]).ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
 
 
-                            sb2.Append("Ns " + material[6].ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
+                            sbmtl.Append("Ns " + material[6].ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
 
-                            sb2.Append("d " + (1.0 - material[7]).ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
+                            sbmtl.Append("d " + (1.0 - material[7]).ToString("0.000000", CultureInfo.InvariantCulture) + "\r\n");
 
                             material_num++;
 
@@ -462,7 +462,7 @@ namespace Launcher
 
                 if (mtlf != null)
                 {
-                    byte[] b = Encoding.Default.GetBytes(sb2.ToString());
+                    byte[] b = Encoding.Default.GetBytes(sbmtl.ToString());
 
                     mtlf.Write(b, 0, b.Length);
 
@@ -472,15 +472,15 @@ namespace Launcher
 
             }
 
-            FileStream isf = new FileStream(filename + filenum + ".inf", FileMode.Create, FileAccess.Write);
+            FileStream inff = new FileStream(filename + filenum + ".inf", FileMode.Create, FileAccess.Write);
 
-            if (isf != null)
+            if (inff != null)
             {
-                byte[] b = Encoding.Default.GetBytes(sbis.ToString());
+                byte[] b = Encoding.Default.GetBytes(sbinf.ToString());
 
-                isf.Write(b, 0, b.Length);
+                inff.Write(b, 0, b.Length);
 
-                isf.Close();
+                inff.Close();
 
             }
 
