@@ -731,18 +731,18 @@ namespace Launcher
 
             swApp.Visible = true;
 
-            var part = swApp.ActiveDoc as ModelDoc2;
+            var doc = swApp.ActiveDoc as ModelDoc2;
 
-            if (part == null)
+            if (doc == null)
             {
                 return -2;
             }
 
-            int doctype = ((IModelDoc2)part).GetType();
+            int doctype = ((IModelDoc2)doc).GetType();
 
             if (doctype == (int)swDocumentTypes_e.swDocASSEMBLY)
             {
-                var config = (Configuration)part.GetActiveConfiguration();
+                var config = (Configuration)doc.GetActiveConfiguration();
 
                 Component2 root = null;
 
@@ -762,19 +762,19 @@ namespace Launcher
             if (doctype == (int)swDocumentTypes_e.swDocPART)
             {
 
-                var doc = (PartDoc)part;
+                var part = (PartDoc)doc;
 
-                string name = part.MaterialUserName.ToString();
+                string name = doc.MaterialUserName.ToString();
 
-                string s = part.GetPathName();
+                string s = doc.GetPathName();
                 int index = s.LastIndexOf('\\');
                 s = s.Substring(index + 1);
                 index = s.LastIndexOf('.');
                 s = s.Substring(0, index);
 
-                doc.EnumRelatedBodies2();
+                part.EnumRelatedBodies2();
 
-                ExportObj(-1, null, part, s, doc.GetBodies2((int)swBodyType_e.swSolidBody, true), (double[])doc.MaterialPropertyValues, null);
+                ExportObj(-1, null, doc, s, part.GetBodies2((int)swBodyType_e.swSolidBody, true), (double[])part.MaterialPropertyValues, null);
                 
             }
 
