@@ -542,7 +542,7 @@ namespace Launcher
             }
 
             int i;
-            int pp = filenum-1;
+            int childparent = filenum-1;
 
             for (i = 0; i < number; i++)
             {
@@ -553,7 +553,7 @@ namespace Launcher
                     return -1;
                 }
 
-                if (Traverse(pp,(Component2)children.GetValue(i),onlycollect) < 0)
+                if (Traverse(childparent,(Component2)children.GetValue(i),onlycollect) < 0)
                 {
                     level--;
 
