@@ -57,7 +57,7 @@ namespace Launcher
 
             if (fs != null)
             {
-                byte[] b = Encoding.Default.GetBytes(msg.ToString());
+                byte[] b = Encoding.Default.GetBytes(msg);
 
                 fs.Write(b, 0, b.Length);
 
@@ -254,9 +254,7 @@ namespace Launcher
                     material_num++;
                 }
 
-                Tessellation tess = null;
-
-                tess = (Tessellation)body.GetTessellation(null);
+                Tessellation tess = (Tessellation)body.GetTessellation(null);
 
                 tess.NeedFaceFacetMap = true;
 
@@ -284,7 +282,7 @@ namespace Launcher
 
                 for (System.Int64 i = 0; i < vertexcount; i++)
                 {
-                    double perc = i * 1.0 / (System.Int64)(vertexcount - 1) / 2.0;
+                    double perc = i * 1.0 / (vertexcount - 1) / 2.0;
 
                     outmsg(name + " " + body.Name + ":" + perc.ToString("0.000000", CultureInfo.InvariantCulture) + ":" + ((num - 1 + perc) / totalnum).ToString("0.000000", CultureInfo.InvariantCulture));
 
@@ -319,7 +317,7 @@ namespace Launcher
 
                 while (face != null)
                 {
-                    double perc = 0.5 + realcount * 1.0 / (double)(numface - 1) / 2.0;
+                    double perc = 0.5 + realcount * 1.0 / (numface - 1) / 2.0;
 
                     outmsg(name + " " + body.Name + ":" + perc.ToString("0.000000", CultureInfo.InvariantCulture) + ":" + ((num - 1 + perc) / totalnum).ToString("0.000000", CultureInfo.InvariantCulture));
                     
@@ -719,7 +717,7 @@ namespace Launcher
 
             object obj = Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("7FF07B79-B555-4072-B882-6251ED7BF085")) ?? typeof(SldWorks));
 
-            swApp = ((SolidWorks.Interop.sldworks.SldWorks)(obj));
+            swApp = (SldWorks)obj;
 
             if (swApp == null)
             {
@@ -744,9 +742,7 @@ namespace Launcher
             {
                 var config = (Configuration)doc.GetActiveConfiguration();
 
-                Component2 root = null;
-
-                root = (Component2)config.GetRootComponent(); 
+                Component2 root = (Component2)config.GetRootComponent();
 
                 Traverse(-1,root,true);
 
